@@ -163,6 +163,8 @@ public class LevelGenerator : MonoBehaviour
                 obj.transform.parent = dest.ItemBox;
                 dest.Items.AddLast(obj);
             }
+            dest.Enemies = source.Enemies;
+            source.Enemies = new List<EnemyMovement>();
         }
     }
 
@@ -522,7 +524,7 @@ public class LevelGenerator : MonoBehaviour
         switch (dir)
         {
             case MoveDir.UP:
-                for (int block = 0; block < 9; block++) BlockIndicies[block].y += 1;
+                for (int block = 0; block < 9; block++) BlockIndicies[block].y -= 1;
 
                 yield return StartCoroutine(ReleaseItems(6));
                 yield return StartCoroutine(ReleaseItems(7));
@@ -563,7 +565,7 @@ public class LevelGenerator : MonoBehaviour
                 }
                 break;
             case MoveDir.DOWN:
-                for (int block = 0; block < 9; block++) BlockIndicies[block].y -= 1;
+                for (int block = 0; block < 9; block++) BlockIndicies[block].y += 1;
 
                 yield return StartCoroutine(ReleaseItems(0));
                 yield return StartCoroutine(ReleaseItems(1));
@@ -600,8 +602,8 @@ public class LevelGenerator : MonoBehaviour
                 }
                 break;
             case MoveDir.RIGHT:
-                // Going RIGHT decreases x and shifts blocks right, opposite to the UP case, which
-                // increases y.
+                // Going RIGHT decreases x and shifts blocks right, like the UP case, which
+                // decreases y.
                 for (int block = 0; block < 9; block++) BlockIndicies[block].x -= 1;
 
                 yield return StartCoroutine(ReleaseItems(2));

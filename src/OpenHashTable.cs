@@ -57,6 +57,7 @@ public class OpenHashTable<T> {
     public void SetSize(int c) {
         hashtable = new List<T>[c];
         tablesize = c;
+        for (int i = 0; i < c; i++) hashtable[i] = new List<T>();
     }
 
     public int TableSize() { return tablesize;}

@@ -1,0 +1,21 @@
+using System.Linq;
+using UnityEngine;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+// Runs the scene that the example builds, as the host does.
+static class Play {
+
+    public static void Frames(int count) {
+        for (int i = 0; i < count; i++)
+            Engine.Frame();
+    }
+
+    public static void Hold(params KeyCode[] keys) {
+        Engine.Hold(keys, Input.mousePosition);
+    }
+
+    public static bool[] Walls(LevelGenerator level, int block) {
+        return level.CurrentLevel[block].Walls.Select(w => w.Active).ToArray();
+    }
+}
