@@ -11,22 +11,30 @@ public class LevelTests {
     public void StartBuildsNineBlocksFromTheirCoordinates() {
         LevelGenerator level = Scene.Build();
         Play.Frames(1);
-        bool[][] walls = Enumerable.Range(0, 9).Select(b => Play.Walls(level, b)).ToArray();
+        bool[][] walls = Play.Walls(level);
+        Vector3[] sideways = { Vector3.left, Vector3.right, Vector3.up, Vector3.down };
         for (int b = 0; b < 9; b++) {
             Assert.Contains(true, walls[b]);
             Assert.Contains(false, walls[b]);
-            AssertBuilt(level, b, true);
+            AssertBuilt(level, b);
+            foreach (GameObject item in level.CurrentLevel[b].Items) {
+                Vector3 pos = item.transform.position;
+                int type = item.GetComponent<Interface>().ItemType;
+                if (type == Border)
+                    Assert.Contains(sideways, d => OnCell(level, b, pos + d * (level.UnitSize / 2), true));
+                else if (type != Hole)
+                    Assert.True(OnCell(level, b, pos, false));
+            }
         }
 
         level = Scene.Build();
         Play.Frames(1);
-        for (int b = 0; b < 9; b++)
-            Assert.Equal(walls[b], Play.Walls(level, b));
+        Assert.Equal(walls, Play.Walls(level));
     }
 
-    // The wall mesh, the collider and the items of a block agree with its walls; the block's edge
-    // counts as open. Holes were open when the meshes were made, and are walls after.
-    internal static void AssertBuilt(LevelGenerator level, int b, bool itemsAtRest) {
+    // The wall mesh and the collider of a block agree with its walls, the block's edge counting as
+    // open, and it has items. Holes were open when the meshes were made, and are walls after.
+    internal static void AssertBuilt(LevelGenerator level, int b) {
         LevelGenerator.LevelBlock block = level.CurrentLevel[b];
         int size = level.GridSize;
         HashSet<int> holes = new HashSet<int>(block.Items.Where(o => o.GetComponent<Interface>().ItemType == Hole)
@@ -43,16 +51,7 @@ public class LevelTests {
         int[] tris = block.WallFilter.sharedMesh.triangles;
         Assert.Equal(2 * cells, Enumerable.Range(0, tris.Length / 3).Count(t => tris[3 * t] != tris[3 * t + 2]));
         Assert.Equal(6 * sides, block.WallCollider.sharedMesh.triangles.Length);
-
-        Vector3[] sideways = { Vector3.left, Vector3.right, Vector3.up, Vector3.down };
-        foreach (GameObject item in block.Items) {
-            Vector3 pos = item.transform.position;
-            int type = item.GetComponent<Interface>().ItemType;
-            if (type == Border)
-                Assert.Contains(sideways, d => OnCell(level, b, pos + d * (level.UnitSize / 2), true));
-            else if (type != Hole && itemsAtRest)
-                Assert.True(OnCell(level, b, pos, false));
-        }
+        Assert.NotEmpty(block.Items);
     }
 
     static bool OnCell(LevelGenerator level, int b, Vector3 pos, bool wall) {

@@ -15,7 +15,7 @@ static class Play {
         Engine.Hold(keys, Input.mousePosition);
     }
 
-    public static bool[] Walls(LevelGenerator level, int block) {
-        return level.CurrentLevel[block].Walls.Select(w => w.Active).ToArray();
+    public static bool[][] Walls(LevelGenerator level) {
+        return level.CurrentLevel.Select(b => b.Walls.Select(w => w.Active).ToArray()).ToArray();
     }
 }
