@@ -41,6 +41,7 @@ public static class Program {
         int cell = level.GetIndexInBlock(pos, block);
         IEnumerable<EnemyMovement> enemies = level.CurrentLevel.SelectMany(b => b.Enemies).Where(e => e.gameObject.activeSelf);
         Console.WriteLine("frame " + Engine.FrameCount + " time " + Time.time.ToString("F2") + " pos " + pos
+            + " camera " + level.CharacterMovement.MyCamera.transform.position
             + " block " + block + " cell " + cell + (level.CurrentLevel[block].Walls[cell].Active ? " wall" : " open")
             + " health " + level.CharacterInterface.health.health + " invincible " + (level.CharacterInterface.IsInvincible ? "yes" : "no")
             + " centre (" + level.BlockIndicies[4].x + ", " + level.BlockIndicies[4].y + ")"
