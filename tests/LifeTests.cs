@@ -42,6 +42,7 @@ public class LifeTests {
         Play.Frames(40);
         int block = right ? 3 : 5;
         Assert.Equal(block, level.GetBlockContaining(enemy.transform.position));
+        walls = level.CurrentLevel[block].Walls;
         level.Character.position = level.GetPosAtIndex(block, start);
         Play.Frames(1);
         int away = steps(cell(enemy.transform.position), start);
