@@ -39,14 +39,14 @@ public static class Program {
         Vector3 pos = level.Character.position;
         int block = level.GetBlockContaining(pos);
         int cell = level.GetIndexInBlock(pos, block);
-        IEnumerable<EnemyMovement> enemies = level.CurrentLevel.SelectMany(b => b.Enemies).Where(e => e.gameObject.activeSelf);
+        List<EnemyMovement> enemies = level.CurrentLevel.SelectMany(b => b.Enemies).Where(e => e.gameObject.activeSelf).ToList();
         Console.WriteLine("frame " + Engine.FrameCount + " time " + Time.time.ToString("F2") + " pos " + pos
             + " camera " + level.CharacterMovement.MyCamera.transform.position
             + " block " + block + " cell " + cell + (level.CurrentLevel[block].Walls[cell].Active ? " wall" : " open")
             + " health " + level.CharacterInterface.health.health + " invincible " + (level.CharacterInterface.IsInvincible ? "yes" : "no")
             + " centre (" + level.BlockIndicies[4].x + ", " + level.BlockIndicies[4].y + ")"
             + " items " + level.CurrentLevel.Sum(b => b.Items.Count(o => o.activeSelf))
-            + " enemies " + enemies.Count()
+            + " enemies " + enemies.Count
             + " nearest-enemy " + (enemies.Any() ? enemies.Min(e => Vector3.Distance(e.transform.position, pos)).ToString("F2") : "-")
             + " ropes " + UnityEngine.Object.FindObjectsOfType<LineRenderer>().Length);
     }
