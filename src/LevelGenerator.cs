@@ -436,7 +436,12 @@ public class LevelGenerator : MonoBehaviour
     void CalculateBlock(object arg)
     {
         int block = (int)arg;
-        foreach(EnemyMovement e in CurrentLevel[block].Enemies)
+        // The main thread locks each Enemies list while it changes it, so the list is copied under
+        // that lock.
+        List<EnemyMovement> enemies = CurrentLevel[block].Enemies;
+        EnemyMovement[] copy;
+        lock (enemies) copy = enemies.ToArray();
+        foreach(EnemyMovement e in copy)
         {
             e.SetPath(FindPathToCharacter(e.block, e.index));
         }
@@ -457,6 +462,13 @@ public class LevelGenerator : MonoBehaviour
         int leveltype = ob.LevelType;
         obj.SetActive(false);
         int block = GetBlockContaining(obj.transform.position);
+        EnemyMovement enemy = obj.GetComponent<EnemyMovement>();
+        // A moving item can be listed by a block other than the one it is in.
+        foreach (LevelBlock level in CurrentLevel)
+        {
+            level.Items.Remove(obj);
+            lock (level.Enemies) level.Enemies.Remove(enemy);
+        }
         ItemPool[ob.ItemType].Push(obj);
     }
 
@@ -480,7 +492,7 @@ public class LevelGenerator : MonoBehaviour
             EnemyMovement enemy = obj.GetComponent<EnemyMovement>();
             if (enemy)
             {
-                CurrentLevel[block].Enemies.Remove(enemy);
+                lock (CurrentLevel[block].Enemies) CurrentLevel[block].Enemies.Remove(enemy);
             }
             int itemblock = GetBlockContaining(obj.transform.position);
             
@@ -502,7 +514,7 @@ public class LevelGenerator : MonoBehaviour
                 enemy = replacement.GetComponent<EnemyMovement>();
                 if (enemy)
                 {
-                    CurrentLevel[itemblock].Enemies.Add(enemy);
+                    lock (CurrentLevel[itemblock].Enemies) CurrentLevel[itemblock].Enemies.Add(enemy);
                 }
             }
         }
@@ -800,7 +812,7 @@ public class LevelGenerator : MonoBehaviour
             default: border = 0; break;
         }
         int _ItemType;
-        System.Random rnd = new System.Random(BlockIndicies[BlockNum].x + BlockIndicies[BlockNum].y * MaxLevelHeight);
+        System.Random rnd = new System.Random((BlockIndicies[BlockNum].x + BlockIndicies[BlockNum].y * MaxLevelHeight) & int.MaxValue);
         EnemyMovement EM = null;
         
         TranslateRotate up = new TranslateRotate(Vector3.up, 0);
@@ -847,7 +859,7 @@ public class LevelGenerator : MonoBehaviour
                             EM = _tempObj.GetComponent<EnemyMovement>();
                             if (EM)
                             {
-                                level.Enemies.Add(EM);
+                                lock (level.Enemies) level.Enemies.Add(EM);
                             }
                             break;
                         }
@@ -925,9 +937,10 @@ public class LevelGenerator : MonoBehaviour
 		int BlockSize = levelblock.Walls.Length;
 		int tempIntHolder;
 		
-		// The seed is x + y*MaxLevelHeight, so blocks stay distinct while |x| stays well under
-		// 32768.
-		System.Random rnd = new System.Random(BlockIndicies[BlockNum].x + BlockIndicies[BlockNum].y * MaxLevelHeight);
+		// The seed is x + y*MaxLevelHeight with the sign bit cleared, since Random would take a
+		// negative seed's absolute value and give mirrored blocks one layout; blocks stay distinct
+		// while |x| stays well under 32768.
+		System.Random rnd = new System.Random((BlockIndicies[BlockNum].x + BlockIndicies[BlockNum].y * MaxLevelHeight) & int.MaxValue);
 		
 		for(int i = 0; i < BlockSize; i++)
 		{

@@ -49,15 +49,17 @@ public class OpenHashTable<T> {
     }
 
     public void Clear() {
-        hashtable = null;
+        foreach (List<T> bucket in hashtable) bucket.Clear();
         count = 0;
-        tablesize = 0;
     }
 
     public void SetSize(int c) {
+        List<T>[] old = hashtable;
         hashtable = new List<T>[c];
         tablesize = c;
+        count = 0;
         for (int i = 0; i < c; i++) hashtable[i] = new List<T>();
+        foreach (List<T> bucket in old) foreach (T obj in bucket) insert(obj);
     }
 
     public int TableSize() { return tablesize;}

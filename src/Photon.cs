@@ -23,7 +23,7 @@ public class Photon : MonoBehaviour {
         levelGenerator = GameObject.FindGameObjectWithTag("LevelGenerator").GetComponent<LevelGenerator>();
         // Extends the ray by one frame's movement so the reflection happens before the pickup
         // passes into a wall.
-        CollisionDistance += MoveSpeed;
+        CollisionDistance += MoveSpeed * dir.magnitude;
     }
 
     private void Update() {

@@ -72,9 +72,13 @@ public class LevelTests {
         Assert.Equal(101, table.TableSize());
 
         table.Clear();
-        table.SetSize(7);
+        Assert.Equal(0, table.Count());
+        Assert.DoesNotContain(5, table[5]);
         Assert.True(table.insert(-5));
+        Assert.Contains(-5, table[96]);
+        table.SetSize(7);
         Assert.Contains(-5, table[2]);
+        Assert.False(table.insert(-5));
         Assert.Equal(1, table.Count());
         Assert.Equal(7, table.TableSize());
     }

@@ -113,9 +113,13 @@ public class LifeTests {
         LevelGenerator level = Scene.Build();
         Play.Frames(1);
         GameObject photon = level.CurrentLevel[4].Items.First(o => o.GetComponent<Interface>().ItemType == PhotonItem);
+        EnemyMovement enemy = level.CurrentLevel[4].Enemies.First();
         level.SetFree(photon);
+        level.SetFree(enemy.gameObject);
         Assert.False(photon.activeSelf);
         Assert.Same(photon, LevelGenerator.ItemPool[PhotonItem].Peek());
+        // Freed objects leave their block, so releasing it does not pool them a second time.
+        Assert.DoesNotContain(level.CurrentLevel, b => b.Items.Contains(photon) || b.Items.Contains(enemy.gameObject) || b.Enemies.Contains(enemy));
 
         string output = Output(() => {
             level.SetFree(level.Character.gameObject);
