@@ -467,7 +467,10 @@ public class LevelGenerator : MonoBehaviour
         foreach (LevelBlock level in CurrentLevel)
         {
             level.Items.Remove(obj);
-            lock (level.Enemies) level.Enemies.Remove(enemy);
+            if (enemy)
+            {
+                lock (level.Enemies) level.Enemies.Remove(enemy);
+            }
         }
         ItemPool[ob.ItemType].Push(obj);
     }
