@@ -459,9 +459,7 @@ public class LevelGenerator : MonoBehaviour
             return;
         }
         Interface ob = obj.GetComponent<Interface>();
-        int leveltype = ob.LevelType;
         obj.SetActive(false);
-        int block = GetBlockContaining(obj.transform.position);
         EnemyMovement enemy = obj.GetComponent<EnemyMovement>();
         // A moving item can be listed by a block other than the one it is in.
         foreach (LevelBlock level in CurrentLevel)
@@ -482,7 +480,6 @@ public class LevelGenerator : MonoBehaviour
     System.Collections.IEnumerator ReleaseItems(int block)
     {
         LevelBlock ThisLevel = CurrentLevel[block];
-        int ItemsTypeCount = LevelTypes.AllItems.Count;
         while (ThisLevel.Items.Count != 0)
         {
             GameObject obj = ThisLevel.Items.Last.Value;
@@ -534,7 +531,6 @@ public class LevelGenerator : MonoBehaviour
         if (Moving) yield break;
         Moving = true;
 
-        float GridExtent = GridSize * UnitSize;
         Vector3 offset;
         switch (dir)
         {
@@ -789,7 +785,7 @@ public class LevelGenerator : MonoBehaviour
                             {
                                 _tempObj = Instantiate(LevelTypes.AllItems[items[hole].item], 
                                     CurrentLevel[BlockNum].GridPos[tempIntHolder], 
-                                    Quaternion.identity) as GameObject;
+                                    Quaternion.identity);
                                 _tempObj.transform.position += Vector3.forward * 5;
                             }
                             _tempObj.transform.parent = level.ItemBox;
@@ -849,7 +845,7 @@ public class LevelGenerator : MonoBehaviour
                             }
                             else
                             {
-                                _tempObj = Instantiate(LevelTypes.AllItems[_ItemType], CurrentLevel[BlockNum].GridPos[tempIntHolder], Quaternion.identity) as GameObject;
+                                _tempObj = Instantiate(LevelTypes.AllItems[_ItemType], CurrentLevel[BlockNum].GridPos[tempIntHolder], Quaternion.identity);
                             }
 
                             _tempObj.transform.parent = level.ItemBox;
@@ -907,7 +903,7 @@ public class LevelGenerator : MonoBehaviour
                         }
                         else
                         {
-                            _tempObj = Instantiate(LevelTypes.AllItems[border], CurrentLevel[BlockNum].GridPos[tempIntHolder], Quaternion.identity) as GameObject;
+                            _tempObj = Instantiate(LevelTypes.AllItems[border], CurrentLevel[BlockNum].GridPos[tempIntHolder], Quaternion.identity);
                         }
                         tr = Transforms.Pop();
                         // Moves the piece half a cell toward its side, then rotates it to face
@@ -1377,11 +1373,7 @@ public class LevelGenerator : MonoBehaviour
         if (GameFinished)
         {
             GUI.BeginGroup(new Rect(0, 0, Screen.width, Screen.height));
-            float borderwidth = Screen.width * 0.025f;
-            float borderwidth2 = Screen.width * 0.05f;
             float hght = Screen.width * 0.1f;
-            float tophght = Screen.width * 0.125f;
-            float width = Screen.width * 0.2f;
             float halfwidth = Screen.width * 0.25f;
             
             GUI.Box(new Rect(Screen.width / 2 - halfwidth, Screen.height / 2, halfwidth * 2, hght), 

@@ -39,7 +39,7 @@ public class Photon : MonoBehaviour {
         if(Vector3.Distance(MyTransform.position, levelGenerator.Character.position) < AquireRange) {
             block = levelGenerator.GetBlockContaining(MyTransform.position);
             for(int i = 0; i < Effects.Length; i++) {
-                GameObject obj = Instantiate(Effects[i], transform.position, Quaternion.identity) as GameObject;
+                GameObject obj = Instantiate(Effects[i], transform.position, Quaternion.identity);
                 // Spawned effects are parented under the item box of the block holding the pickup.
                 obj.transform.parent = levelGenerator.CurrentLevel[block].ItemBox;
             }
