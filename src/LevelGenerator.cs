@@ -142,12 +142,6 @@ public class LevelGenerator : MonoBehaviour
             dest.FloorRender.sharedMaterial = source.FloorRender.sharedMaterial;
             dest.WallRender.sharedMaterial = source.WallRender.sharedMaterial;
 
-            for (int i = 0; i < source.Walls.Length; i++)
-            {
-                dest.Walls[i].Active = source.Walls[i].Active;
-                dest.Walls[i].Activity = source.Walls[i].Activity;
-            }
-
             Interface _inter;
             while (dest.Items.Count != 0)
             {
