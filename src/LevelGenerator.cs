@@ -1317,7 +1317,7 @@ public class LevelGenerator : MonoBehaviour
         Stack<int> ret = new Stack<int>();
         ret.Push(start);
         if (CharacterBlock != block || start == CharacterIndex) return ret;
-        Stack<int> temp = pathfinding.DFPathfinding(CurrentLevel[block].Walls,
+        Stack<int> temp = pathfinding.BreadthFirstPathfinding(CurrentLevel[block].Walls,
             new Pathfinding.vertex(start % GridSize, start / GridSize),
             new Pathfinding.vertex(CharacterIndex % GridSize, CharacterIndex / GridSize));
         if (temp.Count == 0) return ret;

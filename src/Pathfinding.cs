@@ -27,7 +27,7 @@ public class Pathfinding {
     /// cell indices from the first step to end, with start excluded; the stack is empty when end is
     /// unreachable.
     /// </summary>
-    public Stack<int> DFPathfinding(LevelGenerator.Wall[] grid, vertex start, vertex end) {
+    public Stack<int> BreadthFirstPathfinding(LevelGenerator.Wall[] grid, vertex start, vertex end) {
         Q.Clear();
         for (int i = 0; i < GridSize; i++) {
             for (int j = 0; j < GridSize; j++) {

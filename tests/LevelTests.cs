@@ -88,11 +88,11 @@ public class LevelTests {
         // 4 by 4, open but for a wall at x = 1 from y = 0 to 2.
         LevelGenerator.Wall[] grid = Enumerable.Range(0, 16).Select(i => new LevelGenerator.Wall { Active = i % 4 == 1 && i < 12 }).ToArray();
         Pathfinding pathfinding = new Pathfinding(4);
-        Stack<int> path = pathfinding.DFPathfinding(grid, new Pathfinding.vertex(0, 0), new Pathfinding.vertex(2, 0));
+        Stack<int> path = pathfinding.BreadthFirstPathfinding(grid, new Pathfinding.vertex(0, 0), new Pathfinding.vertex(2, 0));
         Assert.Equal(new[] { 4, 8, 12, 13, 14, 10, 6, 2 }, path.ToArray());
 
         grid[13].Active = true;
-        Assert.Empty(pathfinding.DFPathfinding(grid, new Pathfinding.vertex(0, 0), new Pathfinding.vertex(2, 0)));
+        Assert.Empty(pathfinding.BreadthFirstPathfinding(grid, new Pathfinding.vertex(0, 0), new Pathfinding.vertex(2, 0)));
     }
 
     [Fact]

@@ -16,7 +16,7 @@ public class LifeTests {
         Pathfinding pathfinding = new Pathfinding(size);
         LevelGenerator.Wall[] walls = level.CurrentLevel[4].Walls;
         Func<Vector3, int> cell = pos => level.GetIndexInBlock(pos, level.GetBlockContaining(pos));
-        Func<int, int, int> steps = (from, to) => pathfinding.DFPathfinding(walls,
+        Func<int, int, int> steps = (from, to) => pathfinding.BreadthFirstPathfinding(walls,
             new Pathfinding.vertex(from % size, from / size), new Pathfinding.vertex(to % size, to / size)).Count;
         // The character stands still on an open cell ten steps or more from an enemy of its block.
         EnemyMovement enemy = null;
