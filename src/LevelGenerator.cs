@@ -741,7 +741,7 @@ public class LevelGenerator : MonoBehaviour
         Interface _tempInter = null;
         GameObject _tempObj;
         int border;
-        int tempIntHolder;
+        int cell;
         Stack<TranslateRotate> Transforms = new Stack<TranslateRotate>(4);
         switch(type)
         {
@@ -762,23 +762,23 @@ public class LevelGenerator : MonoBehaviour
                 {
                     for(int j = 0; j < GridSize; j++)
                     {
-                        tempIntHolder = j + i * GridSize;
+                        cell = j + i * GridSize;
                         // Cells carved more than FloorIntegrity times get a hole item pushed 5
                         // units along +z and are marked as wall again. The break leaves only the
                         // inner loop, so each row gets at most one hole.
-                        if(CurrentLevel[BlockNum].Walls[tempIntHolder].Activity > LevelTypes.cave.FloorIntegrity)
+                        if(CurrentLevel[BlockNum].Walls[cell].Activity > LevelTypes.cave.FloorIntegrity)
                         {
                             if (ItemPool[items[hole].item].Count > 0)
                             {
                                 _tempObj = ItemPool[items[hole].item].Pop();
-                                _tempObj.transform.position = CurrentLevel[BlockNum].GridPos[tempIntHolder];
+                                _tempObj.transform.position = CurrentLevel[BlockNum].GridPos[cell];
                                 _tempObj.transform.position += Vector3.forward * 5;
                                 _tempObj.SetActive(true);
                             }
                             else
                             {
                                 _tempObj = Instantiate(LevelTypes.AllItems[items[hole].item], 
-                                    CurrentLevel[BlockNum].GridPos[tempIntHolder], 
+                                    CurrentLevel[BlockNum].GridPos[cell], 
                                     Quaternion.identity);
                                 _tempObj.transform.position += Vector3.forward * 5;
                             }
@@ -790,7 +790,7 @@ public class LevelGenerator : MonoBehaviour
                             _tempInter.LevelType = CurrentLevel[BlockNum].type;
 
                             level.Items.AddLast(_tempObj);
-                            CurrentLevel[BlockNum].Walls[tempIntHolder].Active = true;
+                            CurrentLevel[BlockNum].Walls[cell].Active = true;
                             break;
                         }
                     }
@@ -818,8 +818,8 @@ public class LevelGenerator : MonoBehaviour
         {
             for(int j = 0; j < GridSize; j++)
             {
-                tempIntHolder = j + i * GridSize;
-                if(CurrentLevel[BlockNum].Walls[tempIntHolder].Active == false)
+                cell = j + i * GridSize;
+                if(CurrentLevel[BlockNum].Walls[cell].Active == false)
                 {
                     // Item types are tried in order with each Density as a chance; the first that
                     // succeeds is placed and the rest are skipped, so earlier entries take
@@ -834,12 +834,12 @@ public class LevelGenerator : MonoBehaviour
                             if (ItemPool[_ItemType].Count > 0)
                             {
                                 _tempObj = ItemPool[_ItemType].Pop();
-                                _tempObj.transform.position = CurrentLevel[BlockNum].GridPos[tempIntHolder];
+                                _tempObj.transform.position = CurrentLevel[BlockNum].GridPos[cell];
                                 _tempObj.SetActive(true);
                             }
                             else
                             {
-                                _tempObj = Instantiate(LevelTypes.AllItems[_ItemType], CurrentLevel[BlockNum].GridPos[tempIntHolder], Quaternion.identity);
+                                _tempObj = Instantiate(LevelTypes.AllItems[_ItemType], CurrentLevel[BlockNum].GridPos[cell], Quaternion.identity);
                             }
 
                             _tempObj.transform.parent = level.ItemBox;
@@ -865,22 +865,22 @@ public class LevelGenerator : MonoBehaviour
                     // not checked.
                     if (j == 0)
                         Transforms.Push(left);
-                    else if (!level.Walls[tempIntHolder - 1].Active) // Left
+                    else if (!level.Walls[cell - 1].Active) // Left
                         Transforms.Push(left);
                     
                     if (i == 0)
                         Transforms.Push(down);
-                    else if (!level.Walls[tempIntHolder - GridSize].Active) // Down
+                    else if (!level.Walls[cell - GridSize].Active) // Down
                         Transforms.Push(down);
                     
                     if (j == GridSize - 1)
                         Transforms.Push(right);
-                    else if (!level.Walls[tempIntHolder + 1].Active) // Right
+                    else if (!level.Walls[cell + 1].Active) // Right
                         Transforms.Push(right);
                     
                     if (i == GridSize - 1)
                         Transforms.Push(up);
-                    else if (!level.Walls[tempIntHolder + GridSize].Active) // Up
+                    else if (!level.Walls[cell + GridSize].Active) // Up
                         Transforms.Push(up);
 
                     TranslateRotate tr;
@@ -889,7 +889,7 @@ public class LevelGenerator : MonoBehaviour
                         if (ItemPool[border].Count != 0)
                         {
                             _tempObj = ItemPool[border].Pop();
-                            _tempObj.transform.position = CurrentLevel[BlockNum].GridPos[tempIntHolder];
+                            _tempObj.transform.position = CurrentLevel[BlockNum].GridPos[cell];
                             // Resets rotation because a pooled border piece keeps the rotation it
                             // last had.
                             _tempObj.transform.rotation = Quaternion.identity;
@@ -897,7 +897,7 @@ public class LevelGenerator : MonoBehaviour
                         }
                         else
                         {
-                            _tempObj = Instantiate(LevelTypes.AllItems[border], CurrentLevel[BlockNum].GridPos[tempIntHolder], Quaternion.identity);
+                            _tempObj = Instantiate(LevelTypes.AllItems[border], CurrentLevel[BlockNum].GridPos[cell], Quaternion.identity);
                         }
                         tr = Transforms.Pop();
                         // Moves the piece half a cell toward its side, then rotates it to face
@@ -928,7 +928,7 @@ public class LevelGenerator : MonoBehaviour
 		LevelBlock levelblock = CurrentLevel[BlockNum];
 		
 		int BlockSize = levelblock.Walls.Length;
-		int tempIntHolder;
+		int cell;
 		
 		// The seed is x + y*MaxLevelHeight with the sign bit cleared, since Random would take a
 		// negative seed's absolute value and give mirrored blocks one layout; blocks stay distinct
@@ -974,9 +974,9 @@ public class LevelGenerator : MonoBehaviour
 			        {
                     	for(int k = -x; k < x; k++)
                     	{
-                    		tempIntHolder = startindex + (j * GridSize + k);
-                    		levelblock.Walls[tempIntHolder].Active = false;
-                            levelblock.Walls[tempIntHolder].Activity++;
+                    		cell = startindex + (j * GridSize + k);
+                    		levelblock.Walls[cell].Active = false;
+                            levelblock.Walls[cell].Activity++;
                     	}
 			        }
                 }
@@ -986,17 +986,17 @@ public class LevelGenerator : MonoBehaviour
                     for (int j = 1; j < GridSize - 1; j++)
                     {
                         int borderCount = 0;
-                        tempIntHolder = i * GridSize + j;
-                        if(levelblock.Walls[tempIntHolder].Active)
+                        cell = i * GridSize + j;
+                        if(levelblock.Walls[cell].Active)
                         {
-                            if (levelblock.Walls[tempIntHolder - 1].Active == false) borderCount++;
-                            if (levelblock.Walls[tempIntHolder - GridSize].Active == false) borderCount++;
-                            if (levelblock.Walls[tempIntHolder + 1].Active == false) borderCount++;
-                            if (levelblock.Walls[tempIntHolder + GridSize].Active == false) borderCount++;
+                            if (levelblock.Walls[cell - 1].Active == false) borderCount++;
+                            if (levelblock.Walls[cell - GridSize].Active == false) borderCount++;
+                            if (levelblock.Walls[cell + 1].Active == false) borderCount++;
+                            if (levelblock.Walls[cell + GridSize].Active == false) borderCount++;
                             if(borderCount > 2)
                             {
-                                levelblock.Walls[tempIntHolder].Active = false;
-                                levelblock.Walls[tempIntHolder].Activity++;
+                                levelblock.Walls[cell].Active = false;
+                                levelblock.Walls[cell].Activity++;
                             }
                         }
                     }
@@ -1008,9 +1008,9 @@ public class LevelGenerator : MonoBehaviour
 			    {
 				    int startindex = Mathf.RoundToInt((float)rnd.NextDouble() * (BlockSize - 1));
 
-				    int tempintholder = rnd.Next(LevelTypes.cave.MinRoomSize, LevelTypes.cave.MaxRoomSize);
+				    int walkLength = rnd.Next(LevelTypes.cave.MinRoomSize, LevelTypes.cave.MaxRoomSize);
 
-				    for(int j = 0; j < tempintholder; j++)
+				    for(int j = 0; j < walkLength; j++)
 				    {
 					    levelblock.Walls[startindex].Active = false;
                         levelblock.Walls[startindex].Activity++;
@@ -1031,16 +1031,16 @@ public class LevelGenerator : MonoBehaviour
 			    {
 				    for (int j = 1; j < GridSize-1; j++)
 				    {
-					    tempIntHolder = i * GridSize + j;
+					    cell = i * GridSize + j;
                         if(levelblock.Walls[i * GridSize + j].Active)
 				        {
-					        if( !levelblock.Walls[tempIntHolder - 1].Active
-					        &&  !levelblock.Walls[tempIntHolder - GridSize].Active
-					        &&  !levelblock.Walls[tempIntHolder + 1].Active
-					        &&  !levelblock.Walls[tempIntHolder + GridSize].Active)
+					        if( !levelblock.Walls[cell - 1].Active
+					        &&  !levelblock.Walls[cell - GridSize].Active
+					        &&  !levelblock.Walls[cell + 1].Active
+					        &&  !levelblock.Walls[cell + GridSize].Active)
 					        {
-						        levelblock.Walls[tempIntHolder].Active = false;
-                                levelblock.Walls[tempIntHolder].Activity++;
+						        levelblock.Walls[cell].Active = false;
+                                levelblock.Walls[cell].Activity++;
 					        }
 				        }
 				    }
@@ -1067,9 +1067,9 @@ public class LevelGenerator : MonoBehaviour
 			        {
                     	for(int k = -x; k < x; k++)
                     	{
-                    		tempIntHolder = startindex + (j * GridSize + k);
-                    		levelblock.Walls[tempIntHolder].Active = false;
-                            levelblock.Walls[tempIntHolder].Activity++;
+                    		cell = startindex + (j * GridSize + k);
+                    		levelblock.Walls[cell].Active = false;
+                            levelblock.Walls[cell].Activity++;
                     	}
 			        }
                 }
@@ -1077,17 +1077,17 @@ public class LevelGenerator : MonoBehaviour
                     for (int j = 1; j < GridSize - 1; j++)
                     {
                         int borderCount = 0;
-                        tempIntHolder = i * GridSize + j;
-                        if (levelblock.Walls[tempIntHolder].Active)
+                        cell = i * GridSize + j;
+                        if (levelblock.Walls[cell].Active)
                         {
-                            if (levelblock.Walls[tempIntHolder - 1].Active == false) borderCount++;
-                            if (levelblock.Walls[tempIntHolder - GridSize].Active == false) borderCount++;
-                            if (levelblock.Walls[tempIntHolder + 1].Active == false) borderCount++;
-                            if (levelblock.Walls[tempIntHolder + GridSize].Active == false) borderCount++;
+                            if (levelblock.Walls[cell - 1].Active == false) borderCount++;
+                            if (levelblock.Walls[cell - GridSize].Active == false) borderCount++;
+                            if (levelblock.Walls[cell + 1].Active == false) borderCount++;
+                            if (levelblock.Walls[cell + GridSize].Active == false) borderCount++;
                             if (borderCount > 2)
                             {
-                                levelblock.Walls[tempIntHolder].Active = false;
-                                levelblock.Walls[tempIntHolder].Activity++;
+                                levelblock.Walls[cell].Active = false;
+                                levelblock.Walls[cell].Activity++;
                             }
                         }
                     }
@@ -1106,10 +1106,10 @@ public class LevelGenerator : MonoBehaviour
         {
             for (int j = 0; j < GridSize; j++)
             {
-                tempIntHolder = j + i * GridSize;
-                if (levelblock.Walls[tempIntHolder].Active)
+                cell = j + i * GridSize;
+                if (levelblock.Walls[cell].Active)
                 {
-                    if (j == 0 || !levelblock.Walls[tempIntHolder - 1].Active)
+                    if (j == 0 || !levelblock.Walls[cell - 1].Active)
                     {
                         ColVerts[BlockNum].Add(new Vector3(j * UnitSize, i * UnitSize, -unitSizehalf));
                         ColVerts[BlockNum].Add(new Vector3(j * UnitSize, i * UnitSize + UnitSize, -unitSizehalf));
@@ -1125,7 +1125,7 @@ public class LevelGenerator : MonoBehaviour
                         ColTris[BlockNum].Add(ColVerts[BlockNum].Count - 3);
                         ColTris[BlockNum].Add(ColVerts[BlockNum].Count - 4);
                     }
-                    if (i == 0 || !levelblock.Walls[tempIntHolder - GridSize].Active)
+                    if (i == 0 || !levelblock.Walls[cell - GridSize].Active)
                     {
                         ColVerts[BlockNum].Add(new Vector3(j * UnitSize + UnitSize, i * UnitSize, -unitSizehalf));
                         ColVerts[BlockNum].Add(new Vector3(j * UnitSize, i * UnitSize, -unitSizehalf));
@@ -1139,7 +1139,7 @@ public class LevelGenerator : MonoBehaviour
                         ColTris[BlockNum].Add(ColVerts[BlockNum].Count - 3);
                         ColTris[BlockNum].Add(ColVerts[BlockNum].Count - 4);
                     }
-                    if (j == GridSize - 1 || !levelblock.Walls[tempIntHolder + 1].Active)
+                    if (j == GridSize - 1 || !levelblock.Walls[cell + 1].Active)
                     {
                         ColVerts[BlockNum].Add(new Vector3(j * UnitSize + UnitSize, i * UnitSize, unitSizehalf));
                         ColVerts[BlockNum].Add(new Vector3(j * UnitSize + UnitSize, i * UnitSize + UnitSize, unitSizehalf));
@@ -1153,7 +1153,7 @@ public class LevelGenerator : MonoBehaviour
                         ColTris[BlockNum].Add(ColVerts[BlockNum].Count - 3);
                         ColTris[BlockNum].Add(ColVerts[BlockNum].Count - 4);
                     }
-                    if (i == GridSize - 1 || !levelblock.Walls[tempIntHolder + GridSize].Active)
+                    if (i == GridSize - 1 || !levelblock.Walls[cell + GridSize].Active)
                     {
                         ColVerts[BlockNum].Add(new Vector3(j * UnitSize + UnitSize, i * UnitSize + UnitSize, unitSizehalf));
                         ColVerts[BlockNum].Add(new Vector3(j * UnitSize, i * UnitSize + UnitSize, unitSizehalf));
@@ -1202,15 +1202,15 @@ public class LevelGenerator : MonoBehaviour
 	{
 		int[] tris = new int[GridSize * GridSize * 2 * 3];
 		int _index = -1;
-		int tempIntHolder = -1;
+		int cell = -1;
         for (int i = 0; i < width * (width - 1); i++)
         {
-            // The last vertex of each row starts no cell, so it is skipped and tempIntHolder stays
+            // The last vertex of each row starts no cell, so it is skipped and cell stays
             // in step with the GridSize*GridSize wall array.
             if (i % width == width - 1) continue;
             // Pre-increment keeps the wall index moving through every cell, including the ones
             // skipped as open floor.
-            if (!CurrentLevel[LevelIndex].Walls[++tempIntHolder].Active) continue;
+            if (!CurrentLevel[LevelIndex].Walls[++cell].Active) continue;
 
             tris[++_index] = i + 1 + width;
             tris[++_index] = i + 1;
