@@ -37,7 +37,7 @@ public class LevelGenerator : MonoBehaviour
         public Mechanical mechanical;
 
         /// <summary>
-        /// Not read by the shown code.
+        /// Not read by these scripts.
         /// </summary>
         public int NumLevelTypes = 2;
     }
